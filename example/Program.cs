@@ -43,7 +43,13 @@ namespace Example
             }
             RefRelationManage.UpdateFileIDByFileName(new List<RefMainDrawData> { saved }, projectId, packageId);
 
-            RefMainDrawData entry = new RefRelationManage().GetRefRelation(projectId, packageId, new List<string> { dwgFileId })[0];
+            List<RefMainDrawData> entries = new RefRelationManage().GetRefRelation(projectId, packageId, new List<string> { dwgFileId });
+            if (entries.Count == 0)
+            {
+                Console.Error.WriteLine("没有找到图纸的参照关系：" + dwgFileId);
+                return;
+            }
+            RefMainDrawData entry = entries[0];
             RefRelationManage.UpdateFileIdStatus(entry);
             Console.WriteLine(JsonConvert.SerializeObject(entry, Formatting.Indented));
         }

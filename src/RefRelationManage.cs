@@ -35,8 +35,12 @@ namespace CDCS_JsonFileUtil
             GetBaseInfo(projectId, packageId, ref path, ref file, ref backFile);
 
             // If reading or parsing fails, the private overload shows a message and returns null,
-            // so data.mainList throws here.
+            // and an empty list is returned.
             DiskRefDrawData data = GetRefRelation(file, packageId);
+            if (data == null)
+            {
+                return list;
+            }
             List<RefMainDrawData> allList= data.mainList;
             // The result keeps the order of fileIds, and each ID adds at most the first matching
             // entry. Duplicate IDs in fileIds add the same entry twice, and IDs with no match are
@@ -76,6 +80,11 @@ namespace CDCS_JsonFileUtil
             // Entries not in mainDrawDataList are kept, because the merge happens on the whole
             // record loaded from disk before it is written back.
             DiskRefDrawData data = GetRefRelation(file,packageId);
+            //文件无法读取时不写入，保留原文档
+            if (data == null)
+            {
+                return;
+            }
             data.insertOrUpdateRefRelation(mainDrawDataList);
 
 
@@ -103,7 +112,7 @@ namespace CDCS_JsonFileUtil
                 string strJson = JsonConvert.SerializeObject(data, Formatting.Indented);
 
                 // The backup is taken before this stream opens, so if the write fails the previous
-                // contents survive in the backup file. OpenOrCreate does not truncate, which is
+                // contents are copied back from the backup file. OpenOrCreate does not truncate, which is
                 // why SetLength(0) follows; without it a shorter JSON would leave stale bytes from
                 // the old file at the end.
                 wfs = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
@@ -112,21 +121,37 @@ namespace CDCS_JsonFileUtil
                 // GetRefRelation(file, packageId), which uses the same encoding.
                 writer = new StreamWriter(wfs, new UTF8Encoding(false));
                 writer.Write(strJson);
+                writer.Flush();
 
             }
 
             catch
             {
+                //写入失败时关闭文件，用备份恢复原文档
+                if (wfs != null)
+                {
+                    try
+                    {
+                        wfs.Close();
+                    }
+                    catch
+                    {
+                    }
+                    writer = null;
+                    if (File.Exists(backFile))
+                    {
+                        FileUtil.CopyFile(backFile, file);
+                    }
+                }
                 ShoweMeg(MessageConstant.MESSAGE_I_230);
             }
             finally
             {
 
-                // Closing the writer also closes wfs. If the StreamWriter constructor throws, wfs
-                // stays open because only the writer is closed here.
+                // Closing the writer also closes wfs. After a failure the catch has already
+                // closed wfs.
                 if (writer != null)
                 {
-                    writer.Flush();
                     writer.Close();
                 }
             }
