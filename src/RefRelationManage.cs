@@ -510,14 +510,14 @@ namespace CDCS_JsonFileUtil
         /// If the request fails, an empty list is returned after the error is shown, so callers see
         /// "no matches" rather than an exception.
         /// </summary>
-        private static List<FileIDandName> GetFileIdByName(string projectId, string packageId, List<string> fileIdList)
+        private static List<FileIDandName> GetFileIdByName(string projectId, string packageId, List<string> fileNameList)
         {
             
             ProjectModel projectModel = new ProjectModel();
             List<FileIDandName> list = new List<FileIDandName>();
             try
             {
-                list = projectModel.GetFileIDByFileName(projectId, packageId, fileIdList, ApplicationVariable.tokenInfo.access_token);
+                list = projectModel.GetFileIDByFileName(projectId, packageId, fileNameList, ApplicationVariable.tokenInfo.access_token);
             }
             catch (Exception ex)
             {
