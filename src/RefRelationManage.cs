@@ -143,7 +143,7 @@ namespace CDCS_JsonFileUtil
                         FileUtil.CopyFile(backFile, file);
                     }
                 }
-                ShoweMeg(MessageConstant.MESSAGE_I_230);
+                ShowMsg(MessageConstant.MESSAGE_I_230);
             }
             finally
             {
@@ -193,7 +193,7 @@ namespace CDCS_JsonFileUtil
             }
             catch
             {
-                ShoweMeg(MessageConstant.MESSAGE_I_229);
+                ShowMsg(MessageConstant.MESSAGE_I_229);
             }
             finally
             {
@@ -224,7 +224,7 @@ namespace CDCS_JsonFileUtil
             backFile = path + packageId + "备份.data";
         }
 
-        private void ShoweMeg(string Msg)
+        private void ShowMsg(string Msg)
         {
            MessageBox.Show(Msg);
         }
